@@ -67,8 +67,7 @@ namespace CH365CSharp
             handle = CH365mOpenDevice(iIndex, 1, 1);
             // The open call signals failure with an all-ones handle (-1), not a null one, so a
             // zero handle would count as success here.
-            IntPtr ret = new IntPtr(-1);
-            if (handle != ret)
+            if (handle != new IntPtr(-1))
             {
                 return true;
             }
