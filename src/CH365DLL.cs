@@ -57,7 +57,7 @@ namespace CH365CSharp
         /// Kept only to test the open result; no other method passes it, and every call is
         /// addressed by device index instead.
         /// </summary>
-        private System.IntPtr handle;
+        private IntPtr handle;
         public UInt32 IoBaseAddr;
         public UInt32 MemBaseAddr;
 
